@@ -80,11 +80,11 @@ namespace DetailedEstimatingApp.Tests
         public void BlankOrNegativeValuesAreWrittenAsNoValue()
         {
             Add("CHANGE", UnitRateData.Account.Civil, 7, " ", "-2", newDescription: "X");
+            Add("CHANGE", UnitRateData.Account.Civil, 8, "-2", "", newDescription: "X");
 
             byte[] data = Create();
 
-            Assert.Equal(-999f, Cost(data, 0));
-            Assert.Equal(-999f, ManHours(data, 0));
+            Assert.Equal(new[] { -999f, -999f, -999f, -999f }, new[] { Cost(data, 0), ManHours(data, 0), Cost(data, 1), ManHours(data, 1) });
         }
 
         [Fact]
