@@ -73,9 +73,8 @@ namespace FlexCel.Report
         {
             foreach (IXLWorksheet sheet in workbook.Workbook.Worksheets)
             {
-                IXLRow last = sheet.LastRowUsed(XLCellsUsedOptions.Contents);
                 // Bottom up, so that rows added or deleted for a band do not move rows still to fill.
-                for (int row = last == null ? 0 : last.RowNumber(); row >= 1; row--)
+                for (int row = workbook.GetRowCount(sheet.Position); row >= 1; row--)
                 {
                     FillRow(sheet, row);
                 }
