@@ -12,8 +12,8 @@ namespace DetailedEstimatingApp
     class RawReportFile
     {
         /// <summary>
-        /// The header is cached once for the whole process, so later calls with a different file
-        /// name still read the first file's header.
+        /// The header of the file last read. Each header method reads it again from the file it is
+        /// given.
         /// </summary>
         static string m_strHeader = null;
         public enum COA_Type
@@ -48,7 +48,7 @@ namespace DetailedEstimatingApp
 
             if (!Exists(strFileName)) return eCOAType;
 
-            if (m_strHeader == null) ReadFileHeader(strFileName);
+            ReadFileHeader(strFileName);
 
             // INDCOA is checked first, so a header naming both types reports Indexing.
             if (m_strHeader.Contains("INDCOA"))
@@ -70,11 +70,11 @@ namespace DetailedEstimatingApp
 
             if (!Exists(strFileName)) return eBasis;
 
-            if (m_strHeader == null) ReadFileHeader(strFileName);
+            ReadFileHeader(strFileName);
 
-            // If EVAL_MODE= is absent, IndexOf returns -1 and index 9 is read instead. A failed
-            // parse falls back to N.
+            // If EVAL_MODE= is absent, or a parse fails, the basis stays N.
             nIndex = m_strHeader.IndexOf("EVAL_MODE=");
+            if (nIndex < 0) return eBasis;
             try
             {
                 eBasis = (Evaluation_Mode_Basis)Enum.Parse(typeof(Evaluation_Mode_Basis), m_strHeader[nIndex + 10].ToString(), true);
@@ -90,7 +90,7 @@ namespace DetailedEstimatingApp
 
             if (!Exists(strFileName)) return false;
 
-            if (m_strHeader == null) ReadFileHeader(strFileName);
+            ReadFileHeader(strFileName);
 
             // If the indexing section of the header is "NONE" user indexing was turned off
             if (m_strHeader.Contains("INDEXING=NONE"))

@@ -2,14 +2,12 @@ using System;
 using System.Data;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Xunit;
 
 namespace DetailedEstimatingApp.Tests
 {
     /// <summary>
-    /// Reading the host's raw report. The header is kept for the whole process, so every test
-    /// here that reads a header resets it first; the tests of this class run one after another.
+    /// Reading the host's raw report.
     /// </summary>
     public class RawReportFileTests : IDisposable
     {
@@ -20,7 +18,6 @@ namespace DetailedEstimatingApp.Tests
         {
             m_Cache = Path.Combine(m_Root, "cache");
             Directory.CreateDirectory(m_Cache);
-            typeof(RawReportFile).GetField("m_strHeader", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         }
 
         public void Dispose()
@@ -116,8 +113,8 @@ namespace DetailedEstimatingApp.Tests
         [InlineData("REPORT REPCOA INDCOA EVAL_MODE=S", RawReportFile.COA_Type.Indexing, RawReportFile.Evaluation_Mode_Basis.S, true)]
         [InlineData("REPORT REPCOA EVAL_MODE=p", RawReportFile.COA_Type.Reporting, RawReportFile.Evaluation_Mode_Basis.P, true)]
         [InlineData("REPORT   EVAL_MODE=X", RawReportFile.COA_Type.Default, RawReportFile.Evaluation_Mode_Basis.N, true)]
-        // Without EVAL_MODE= the character at index 9 is read.
-        [InlineData("REPORT ..C", RawReportFile.COA_Type.Default, RawReportFile.Evaluation_Mode_Basis.C, true)]
+        // Without EVAL_MODE= the basis is N, whatever stands at index 9.
+        [InlineData("REPORT ..C", RawReportFile.COA_Type.Default, RawReportFile.Evaluation_Mode_Basis.N, true)]
         public void HeaderFlagsDecideWhatTheWindowOffers(string header, object coa, object mode, bool userIndexing)
         {
             string file = WriteReport(header);
@@ -128,14 +125,16 @@ namespace DetailedEstimatingApp.Tests
         }
 
         [Fact]
-        public void TheFirstHeaderReadIsKeptForLaterFiles()
+        public void EachFileIsReadWithItsOwnHeader()
         {
-            string first = WriteReport("REPORT REPCOA");
+            string first = WriteReport("REPORT REPCOA EVAL_MODE=P");
             Assert.Equal(RawReportFile.COA_Type.Reporting, RawReportFile.GetCOAType(first));
 
             string other = Path.Combine(m_Cache, "OTHER.U000");
-            File.WriteAllLines(other, new[] { "REPORT INDCOA" });
-            Assert.Equal(RawReportFile.COA_Type.Reporting, RawReportFile.GetCOAType(other));
+            File.WriteAllLines(other, new[] { "REPORT INDCOA EVAL_MODE=C INDEXING=NONE" });
+            Assert.Equal(RawReportFile.COA_Type.Indexing, RawReportFile.GetCOAType(other));
+            Assert.Equal(RawReportFile.Evaluation_Mode_Basis.C, RawReportFile.GetEvaluationModeBasis(other));
+            Assert.False(RawReportFile.UserIndexingStatus(other));
         }
 
         [Fact]
