@@ -349,10 +349,11 @@ namespace DetailedEstimatingApp
                     m_pbManager.SetValue(75);
 
                     // write the fully populated report to the user cache directory
-                    Stream UREStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("DetailedEstimatingApp.UnitRateReportTemplate.xlsx");
-                    FileStream FS = new FileStream(m_strProjectCacheDirectory + m_strUnitRateExcelReportFile, FileMode.Create, FileAccess.ReadWrite);
-                    fc.Run(UREStream, FS);
-                    UREStream.Close(); FS.Close();
+                    using (Stream UREStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("DetailedEstimatingApp.UnitRateReportTemplate.xlsx"))
+                    using (FileStream FS = new FileStream(m_strProjectCacheDirectory + m_strUnitRateExcelReportFile, FileMode.Create, FileAccess.ReadWrite))
+                    {
+                        fc.Run(UREStream, FS);
+                    }
                 }
                 m_pbManager.SetValue(100);
                 System.Diagnostics.Process.Start(m_strProjectCacheDirectory + m_strUnitRateExcelReportFile);
@@ -493,11 +494,12 @@ namespace DetailedEstimatingApp
                     m_pbManager.SetValue(75);
                                         
                     //This sets the new user input file to Unit Rate Input File Template.
-                    Stream URIFStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("DetailedEstimatingApp.UnitRateInputFileTemplate.xlsx");
+                    using (Stream URIFStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("DetailedEstimatingApp.UnitRateInputFileTemplate.xlsx"))
                     //Save as the specified unit rate file name
-                    FileStream FS = new FileStream(m_strUnitRateExcelInputFile, FileMode.Create, FileAccess.ReadWrite);
-                    fc.Run(URIFStream, FS);
-                    URIFStream.Close(); FS.Close();
+                    using (FileStream FS = new FileStream(m_strUnitRateExcelInputFile, FileMode.Create, FileAccess.ReadWrite))
+                    {
+                        fc.Run(URIFStream, FS);
+                    }
                 }
 
                 XlsFile xlsInputWorkbook = new XlsFile(true);
@@ -1459,9 +1461,9 @@ namespace DetailedEstimatingApp
             TDataValidationInfo dataValidationMatCost = new TDataValidationInfo();
             dataValidationMatCost.ValidationType = TDataValidationDataType.Custom;
             dataValidationMatCost.Condition = TDataValidationConditionType.LessOrEqualTo;
-            // FlexCel custom-validation formulas are relative to the first cell of the range. Row
-            // 8 matches the first data row of the current piping sheet, so each row checks its own
-            // R and T cells.
+            // FlexCel custom-validation formulas are relative to the first cell of the range, so
+            // before each piping range is added the row is set to the range's first row, and each
+            // row checks its own R and T cells.
             dataValidationMatCost.FirstFormula = "=ISBLANK(R8)";
             dataValidationMatCost.IgnoreEmptyCells = true;
             dataValidationMatCost.InCellDropDown = true;
@@ -1654,6 +1656,8 @@ namespace DetailedEstimatingApp
                                 xlsInputWorkbook.AddDataValidation(new TXlsCellRange(nRowStart, 1, nCurrentRow - 1, 1), dataValidationAction);
                                 xlsInputWorkbook.AddDataValidation(new TXlsCellRange(nRowStart, 8, nCurrentRow - 1, 8), dataValidationItemDesc);
                                 xlsInputWorkbook.AddDataValidation(new TXlsCellRange(nRowStart, 10, nCurrentRow - 1, 10), dataValidationMaterialSymbol);
+                                dataValidationMatCost.FirstFormula = string.Format("=ISBLANK(R{0})", nRowStart);
+                                dataValidationWtCost.FirstFormula = string.Format("=T{0}", nRowStart);
                                 xlsInputWorkbook.AddDataValidation(new TXlsCellRange(nRowStart, 13, nCurrentRow - 1, 13), dataValidationMatCost);
                                 xlsInputWorkbook.AddDataValidation(new TXlsCellRange(nRowStart, DATA_COL_END, nCurrentRow - 1, DATA_COL_END), dataValidationMH);
                                 xlsInputWorkbook.AddDataValidation(new TXlsCellRange(nRowStart, 18, nCurrentRow - 1, 18), dataValidationWtCost);
@@ -2005,7 +2009,11 @@ namespace DetailedEstimatingApp
                 xlsInputWorkbook.ActiveSheet = 2; //Select summary sheet workbook on open, leave sheet 1 protected.
                 xlsInputWorkbook.Save(tb_FileLocation.Text);
             }
-            catch { }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, m_strMessageBoxCaption, MessageBoxButton.OK, MessageBoxImage.Warning);
+                return false;
+            }
             return blnEstimateBasisUpdated;
         }
 
@@ -2208,8 +2216,8 @@ namespace DetailedEstimatingApp
         {
             try
             {
-                // An already running Excel is reused first. A new instance is started only if none
-                // is found, and either way the result is kept in m_App.
+                // An already running Excel is reused first and kept in m_App. A new instance is
+                // started only if none is found, and is released again, which closes it.
                 m_App = (Excel.Application)Marshal.GetActiveObject("Excel.Application");
             }
             catch (Exception)
@@ -2219,6 +2227,8 @@ namespace DetailedEstimatingApp
                     // active object failed, lets try instantiating a new one...
                     Type appType = Type.GetTypeFromProgID("Excel.Application", true);
                     m_App = Activator.CreateInstance(appType);
+                    Marshal.ReleaseComObject(m_App);
+                    m_App = null;
                 }
                 catch (Exception)
                 {
