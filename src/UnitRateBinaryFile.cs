@@ -134,11 +134,11 @@ namespace DetailedEstimatingApp
                          * If a new unit weight cost is given, the material cost per unit
                          * field is populated from the weight cost per unit instead.
                         */
-                        if (nAccountType == (int)UnitRateData.Account.Piping)
+                        if (nAccountType == (int)UnitRateData.Account.Piping && !blnDelete)
                         {
                             // For piping, a non-negative weight cost times a positive unit weight
                             // replaces the material cost. For example, 2.5 × 4.0 writes 10.0. A
-                            // zero unit weight leaves the earlier cost untouched.
+                            // zero unit weight, or a deleted row, leaves the earlier cost untouched.
                             strNullChecked = ((string)r["New Unit Weight Cost"]);
                             if (!string.IsNullOrWhiteSpace(strNullChecked))
                             {
