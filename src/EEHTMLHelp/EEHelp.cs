@@ -50,12 +50,12 @@ namespace EEHTMLHelp
                     strHelpExtractor = (string)pConfigurationKeyEx.GetValue("HtmlHelpExtractor");
                     // If the read fails, strHelpExtractor stays empty and initialisation still
                     // goes ahead with it.
-                    pConfigurationKeyEx = null;
                 }
                 catch (Exception)
                 {
 
                 }
+                pConfigurationKeyEx.Close();
                 htmlHelpMan.HtmlHelpInitWrap(HelpVersioning.EE_ACCE_APP_NAME, HelpVersioning.EE_APP_EXTERNAL_VERSION,
                     HelpVersioning.EE_APP_INTERNAL_VERSION, strFileName,
                     "Aspen Capital Cost Estimator", strHelpExtractor, false);
