@@ -43,7 +43,10 @@ namespace FlexCel.XlsAdapter
 
         public void Open(string fileName)
         {
-            Open(new MemoryStream(File.ReadAllBytes(fileName)));
+            using (Stream file = File.OpenRead(fileName))
+            {
+                Open(file);
+            }
         }
 
         /// <summary>
