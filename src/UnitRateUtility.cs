@@ -189,13 +189,13 @@ namespace DetailedEstimatingApp
             try
             {
                 XlsFile xlsInputWorkbook = new XlsFile(false);
-                int nFormatRow = 0;
+                int nXF = 0;
                 xlsInputWorkbook.Open(strWorkbookFileName);
                 int nSheetIndex = xlsInputWorkbook.GetSheetIndex("Revision_History", false);
                 // GetSheetIndex returns 0 or less when the sheet is absent.
                 if (nSheetIndex > 0)
                 {
-                    return Convert.ToInt32(xlsInputWorkbook.GetCellValue(nSheetIndex, 2, 2, ref nFormatRow));
+                    return Convert.ToInt32(xlsInputWorkbook.GetCellValue(nSheetIndex, 2, 2, ref nXF));
                 }
                 else
                 {
@@ -220,12 +220,12 @@ namespace DetailedEstimatingApp
             try
             {
                 XlsFile xlsInputWorkbook = new XlsFile(false);
-                int nFormatRow = 0;
+                int nXF = 0;
                 xlsInputWorkbook.Open(WorkbookFileStream);
                 int nSheetIndex = xlsInputWorkbook.GetSheetIndex("Revision_History", false);
                 if (nSheetIndex > 0)
                 {
-                    return Convert.ToInt32(xlsInputWorkbook.GetCellValue(nSheetIndex, 2, 2, ref nFormatRow));
+                    return Convert.ToInt32(xlsInputWorkbook.GetCellValue(nSheetIndex, 2, 2, ref nXF));
                 }
                 else
                 {
@@ -458,14 +458,14 @@ namespace DetailedEstimatingApp
             {
                 using (FlexCelReport fc = new FlexCelReport(true))
                 {
-                    string strReEvalMessage;
+                    string strIndexingNote;
                     if (UserIndexingApplied)
                     {
-                        strReEvalMessage = "Note: System Unit Rates will reflect User Indexing. Remove Indexing to obtain base System Unit Rates.";
+                        strIndexingNote = "Note: System Unit Rates will reflect User Indexing. Remove Indexing to obtain base System Unit Rates.";
                     }
                     else
                     {
-                        strReEvalMessage = string.Empty;
+                        strIndexingNote = string.Empty;
                     }
 
                     fc.AddTable("Piping", dv_Piping);
@@ -481,7 +481,7 @@ namespace DetailedEstimatingApp
                     fc.SetValue("Project Name", m_strProject);
                     fc.SetValue("Scenario Name", m_strScenario);
                     fc.SetValue("Unit Rate Estimate Basis", m_UnitRateEstimateBasis.ToString() + " Level");
-                    fc.SetValue("Indexing Note", strReEvalMessage);
+                    fc.SetValue("Indexing Note", strIndexingNote);
                     fc.SetValue("Country Base", m_strCountryBase);
                     fc.SetValue("Units of Measure", m_strUnitsOfMeasure);
                     fc.SetValue("Currency Symbol", m_strCurrencySymbol);
@@ -847,14 +847,14 @@ namespace DetailedEstimatingApp
             bool binaryFileExisted = false;
             FileInfo fileInfo = new FileInfo(m_strProjectCacheDirectory + m_strCachedUnitRateInputFile);
 
-            FileInfo fileInfo2 = new FileInfo(m_strProjectCacheDirectory + m_strUnitRateBinaryFile);
+            FileInfo binaryFileInfo = new FileInfo(m_strProjectCacheDirectory + m_strUnitRateBinaryFile);
             try
             {
                 // The binary file is deleted first, and the message depends only on whether it
                 // existed, not on the cached spreadsheet.
-                if (fileInfo2.Exists)
+                if (binaryFileInfo.Exists)
                 {
-                    fileInfo2.Delete();
+                    binaryFileInfo.Delete();
                     binaryFileExisted = true;
                 }
 
@@ -955,7 +955,7 @@ namespace DetailedEstimatingApp
             DataTable dtRawReportFile = m_RawReportDataSet.Tables["Summary"];
             DataTable dtInputFile = dsInputFile.Tables["Summary"];
 
-            UnitRateData.Account eAccounttype;
+            UnitRateData.Account eAccountType;
 
             // reset the update stats for a ne update pass...
             for (int i = 0; i < 7; i++)
@@ -981,24 +981,24 @@ namespace DetailedEstimatingApp
                         DataRow drRawReportFile = dtRawReportFile.Rows[dictRawReportFile[key]];
                         DataRow drInputfile = dtInputFile.Rows[dictInputFile[key]];
 
-                        Enum.TryParse(drInputfile.Field<string>("Account Type"), true, out eAccounttype); //Will need to support more account types if new types are added.
-                        bool blnUnitValuesIdentical = true;
+                        Enum.TryParse(drInputfile.Field<string>("Account Type"), true, out eAccountType); //Will need to support more account types if new types are added.
+                        bool blnUnitValuesDiffer = true;
 
                         // compare the two line items, flagging it for update if we find any differences
-                        blnUnitValuesIdentical = (((double)drInputfile["System Unit Material Cost"] != (double)drRawReportFile["System Unit Material Cost"]) ||
+                        blnUnitValuesDiffer = (((double)drInputfile["System Unit Material Cost"] != (double)drRawReportFile["System Unit Material Cost"]) ||
                                  ((double)drInputfile["System Unit Man Hours"] != (double)drRawReportFile["System Unit Man Hours"]));
 
-                        if (eAccounttype == UnitRateData.Account.Piping)
+                        if (eAccountType == UnitRateData.Account.Piping)
                         {
                             // Piping rows also compare unit weight, weight cost and pipe diameter,
                             // so a change to any of these flags the row as well.
-                            blnUnitValuesIdentical = blnUnitValuesIdentical || (((double)drInputfile["Unit Weight"] != (double)drRawReportFile["Unit Weight"]) ||
+                            blnUnitValuesDiffer = blnUnitValuesDiffer || (((double)drInputfile["Unit Weight"] != (double)drRawReportFile["Unit Weight"]) ||
                                  ((double)drInputfile["System Unit Weight Cost"] != (double)drRawReportFile["System Unit Weight Cost"]) ||
                                  ((double)drInputfile["Pipe Diameter"] != (double)drRawReportFile["Pipe Diameter"]));
                         }
 
                         // add updated line items when user has selected to update system unit rates
-                        if (blnUnitValuesIdentical && !blnUpdateRevision)
+                        if (blnUnitValuesDiffer && !blnUpdateRevision)
                         {
                             object[] rowItems = drRawReportFile.ItemArray;
                             object[] itemsToUpdate = drInputfile.ItemArray;
@@ -1013,7 +1013,7 @@ namespace DetailedEstimatingApp
                             itemsToUpdate[13] = rowItems[13];
                             itemsToUpdate[15] = rowItems[15];
 
-                            if (eAccounttype == UnitRateData.Account.Piping)
+                            if (eAccountType == UnitRateData.Account.Piping)
                             {
                                 itemsToUpdate[18] = rowItems[18];
                                 itemsToUpdate[19] = rowItems[19];
@@ -1028,7 +1028,7 @@ namespace DetailedEstimatingApp
                         // upgraded rows then get their weight columns filled.
                         if (blnUpdateRevision && FromRevisionID == 0)
                         {
-                            if (eAccounttype == UnitRateData.Account.Piping)
+                            if (eAccountType == UnitRateData.Account.Piping)
                             {
                                 //Revision 2 BLog, Pipe Diameter Unit and Pipe Diameter Special Unit = 0; set by recalculation when path is saved.
                                 object[] rowItems = drRawReportFile.ItemArray;
@@ -1199,15 +1199,15 @@ namespace DetailedEstimatingApp
                                 continue;
                             }
 
-                            object tmpArUnitWeightArg = xlsInputWorkbook.GetCellValue(j, 13);
-                            string strUserMaterialCostbyWeightBasis;
-                            if (tmpArUnitWeightArg == null)
+                            object tmpArCostArg = xlsInputWorkbook.GetCellValue(j, 13);
+                            string strUserMaterialCostbyUOMBasis;
+                            if (tmpArCostArg == null)
                             {
-                                strUserMaterialCostbyWeightBasis = string.Empty;
+                                strUserMaterialCostbyUOMBasis = string.Empty;
                             }
                             else
                             {
-                                strUserMaterialCostbyWeightBasis = System.Convert.ToString(tmpArUnitWeightArg);
+                                strUserMaterialCostbyUOMBasis = System.Convert.ToString(tmpArCostArg);
                             }
 
                             object tmpArMHArg = xlsInputWorkbook.GetCellValue(j, DATA_COL_END);
@@ -1222,14 +1222,14 @@ namespace DetailedEstimatingApp
                             }
 
                             object tmpArWtArg = xlsInputWorkbook.GetCellValue(j, 18);
-                            string strUserMaterialCostbyWeightUOM;
+                            string strUserMaterialCostbyWeightBasis;
                             if (tmpArWtArg == null)
                             {
-                                strUserMaterialCostbyWeightUOM = string.Empty;
+                                strUserMaterialCostbyWeightBasis = string.Empty;
                             }
                             else
                             {
-                                strUserMaterialCostbyWeightUOM = System.Convert.ToString(tmpArWtArg);
+                                strUserMaterialCostbyWeightBasis = System.Convert.ToString(tmpArWtArg);
                             }
 
                             InputFileData.AddRow(strItemAction, //Action
@@ -1246,14 +1246,14 @@ namespace DetailedEstimatingApp
                                                  0.0,                                                          //System Unit Material Cost
                                                 System.Convert     .ToString(xlsInputWorkbook.GetCellValue(j, 11)),      //UOM
                                                 System.Convert  .ToDouble(xlsInputWorkbook.GetCellValue(j, 12)),         //Unit Material Cost
-                                                strUserMaterialCostbyWeightBasis,                               //User Material Cost By UOM
+                                                strUserMaterialCostbyUOMBasis,                                  //User Material Cost By UOM
                                                 System.Convert.ToDouble  (xlsInputWorkbook.GetCellValue(j, 14)),         //System Unit Man Hours
                                                 strUserManhoursUOM,                                             //User Unit Man Hours
                                                 "NO",                                                           //User Weight Tag
                                                 System.Convert.ToDouble  (xlsInputWorkbook.GetCellValue(j, 19)),         //Pipe Diameter
                                                 System.Convert.ToDouble  (xlsInputWorkbook.GetCellValue(j, 16)),         //Unit Weight
                                                 System.Convert.ToDouble  (xlsInputWorkbook.GetCellValue(j, 17)),         //System Unit Weight Cost
-                                                strUserMaterialCostbyWeightUOM,                                 //User Material Cost By Weight Basis
+                                                strUserMaterialCostbyWeightBasis,                               //User Material Cost By Weight Basis
                                                 "NO",                                                           //Weight Value Update Tag.
                                                 j);
                             continue;
@@ -1276,15 +1276,15 @@ namespace DetailedEstimatingApp
                                 continue;
                             }
 
-                            object tmpArUnitWeightArg = xlsInputWorkbook.GetCellValue(j, 13);
-                            string strUserMaterialCostbyWeightBasis;
-                            if (tmpArUnitWeightArg == null)
+                            object tmpArCostArg = xlsInputWorkbook.GetCellValue(j, 13);
+                            string strUserMaterialCostbyUOMBasis;
+                            if (tmpArCostArg == null)
                             {
-                                strUserMaterialCostbyWeightBasis = string.Empty;
+                                strUserMaterialCostbyUOMBasis = string.Empty;
                             }
                             else
                             {
-                                strUserMaterialCostbyWeightBasis = System.Convert.ToString(tmpArUnitWeightArg);
+                                strUserMaterialCostbyUOMBasis = System.Convert.ToString(tmpArCostArg);
                             }
 
                             object tmpArMHArg = xlsInputWorkbook.GetCellValue(j, DATA_COL_END);
@@ -1312,7 +1312,7 @@ namespace DetailedEstimatingApp
                                                  0.0,                                                          //System Unit Material Cost
                                                 System.Convert     .ToString(xlsInputWorkbook.GetCellValue(j, 11)),      //UOM
                                                 System.Convert  .ToDouble(xlsInputWorkbook.GetCellValue(j, 12)),         //Unit Material Cost
-                                                strUserMaterialCostbyWeightBasis,                               //User Material Cost By UOM
+                                                strUserMaterialCostbyUOMBasis,                                  //User Material Cost By UOM
                                                 System.Convert.ToDouble  (xlsInputWorkbook.GetCellValue(j, 14)),         //System Unit Man Hours
                                                 strUserManhoursUOM,                                             //User Unit Man Hours
                                                 "NO",                                                           //User Weight Tag
@@ -1354,7 +1354,7 @@ namespace DetailedEstimatingApp
 
             XlsFile xlsInputWorkbook = new XlsFile(tb_FileLocation.Text, true);
 
-            UnitRateData.Account myType;
+            UnitRateData.Account eAccountType;
             DataTable dt;
             DataSet ds = ItemsAdded.GetDataSet();
             bool blnLineItemsAdded;
@@ -1485,7 +1485,7 @@ namespace DetailedEstimatingApp
 
             double TotalLineItemSheets = xlsInputWorkbook.SheetCount;
             
-            int nRowStart, nCurrentRow, nWeightTypeArrayIndex;
+            int nRowStart, nCurrentRow, nAccountType;
             bool blnLumpSumOnly = false;
             
             // if we are in project level, only process Lump Sum items
@@ -1505,9 +1505,9 @@ namespace DetailedEstimatingApp
 
                 try
                 {
-                    myType = (UnitRateData.Account)Enum.Parse(typeof(UnitRateData.Account), xlsInputWorkbook.SheetName, true);
-                    dt = ds.Tables[myType.ToString()];
-                    nWeightTypeArrayIndex = (int)myType;
+                    eAccountType = (UnitRateData.Account)Enum.Parse(typeof(UnitRateData.Account), xlsInputWorkbook.SheetName, true);
+                    dt = ds.Tables[eAccountType.ToString()];
+                    nAccountType = (int)eAccountType;
                 }
                 catch { continue; }
                 
@@ -1539,14 +1539,14 @@ namespace DetailedEstimatingApp
                         }
 
                         TXlsCellRange CopyFormatRange;
-                        if (myType == UnitRateData.Account.Piping)
+                        if (eAccountType == UnitRateData.Account.Piping)
                             CopyFormatRange = new TXlsCellRange(nRowStart, 1, nRowStart, 20);
                         else
                             CopyFormatRange = new TXlsCellRange(nRowStart, 1, nRowStart, DATA_COL_END);
 
                         xlsInputWorkbook.InsertAndCopyRange(CopyFormatRange, nRowStart, 1, nNewRowsRequired, TFlxInsertMode.ShiftRangeDown);
 
-                        if (myType == UnitRateData.Account.Piping)
+                        if (eAccountType == UnitRateData.Account.Piping)
                         {
 
                             foreach (DataRow dr in dt.Rows)
@@ -1631,7 +1631,7 @@ namespace DetailedEstimatingApp
                                 // Rows added on a sheet are counted in column 0 of the update
                                 // stats. Rows updated by UpdateLineItemsInUserInputFile are
                                 // counted in column 1.
-                                m_arUpdateStats[nWeightTypeArrayIndex - 2, 0]++;
+                                m_arUpdateStats[nAccountType - 2, 0]++;
                             }
                             // if we added any line items in this worksheet, update various formatting
                             if (blnLineItemsAdded)
@@ -1724,7 +1724,7 @@ namespace DetailedEstimatingApp
                                 blnLineItemsAdded = true;
                                 nCurrentRow += 1;
 
-                                m_arUpdateStats[nWeightTypeArrayIndex - 2, 0]++;
+                                m_arUpdateStats[nAccountType - 2, 0]++;
                             }
                             if (blnLineItemsAdded)
                             {
@@ -1794,13 +1794,13 @@ namespace DetailedEstimatingApp
 
             XlsFile xlsInputWorkbook = new XlsFile(tb_FileLocation.Text, true);
 
-            UnitRateData.Account myType;
+            UnitRateData.Account eAccountType;
             DataTable dt;
             DataSet ds = ItemsUpdated.GetDataSet();
 
             double TotalLineItemSheets = xlsInputWorkbook.SheetCount;
 
-            int nRowStart, nWeightTypeArrayIndex;
+            int nRowStart, nAccountType;
             bool blnLumpSumOnly = false;
 
             // if we are in project level, only process Lump Sum items
@@ -1816,9 +1816,9 @@ namespace DetailedEstimatingApp
 
                 try 
                 {
-                    myType = (UnitRateData.Account)Enum.Parse(typeof(UnitRateData.Account), xlsInputWorkbook.SheetName, true);
-                    dt = ds.Tables[myType.ToString()];
-                    nWeightTypeArrayIndex = (int) myType;
+                    eAccountType = (UnitRateData.Account)Enum.Parse(typeof(UnitRateData.Account), xlsInputWorkbook.SheetName, true);
+                    dt = ds.Tables[eAccountType.ToString()];
+                    nAccountType = (int) eAccountType;
                 }
                 catch { continue; }
 
@@ -1827,7 +1827,7 @@ namespace DetailedEstimatingApp
                 double nRowCount = dt.Rows.Count;
                 double nSheetIndex = i;
 
-                if (myType == UnitRateData.Account.Piping)
+                if (eAccountType == UnitRateData.Account.Piping)
                 {
                     foreach (DataRow dr in dt.Rows)
                     {
@@ -1853,7 +1853,7 @@ namespace DetailedEstimatingApp
 
                         xlsInputWorkbook.SetCellValue(nRowStart, 19, dr["Pipe Diameter"]);
 
-                        m_arUpdateStats[nWeightTypeArrayIndex - 2, 1]++;
+                        m_arUpdateStats[nAccountType - 2, 1]++;
                         blnLineItemsUpdated = true;
                     }
                 }
@@ -1875,7 +1875,7 @@ namespace DetailedEstimatingApp
                         xlsInputWorkbook.SetCellValue(nRowStart, 12, dr["System Unit Material Cost"]);
                         xlsInputWorkbook.SetCellValue(nRowStart, 14, dr["System Unit Man Hours"]);
 
-                        m_arUpdateStats[nWeightTypeArrayIndex - 2, 1]++;
+                        m_arUpdateStats[nAccountType - 2, 1]++;
                         blnLineItemsUpdated = true;
                     }
                 }
@@ -1946,7 +1946,7 @@ namespace DetailedEstimatingApp
         {
             bool blnEstimateBasisUpdated = false;
             bool blnRequireEstimateBasisUpdate = false;
-            string strCurrentEstimateBasis = string.Empty;
+            string strIndexingNote = string.Empty;
             string strEstimateBasisText = string.Empty;
             EstimateBasis eUserInputFileEstimateBasis = GetUserInputFileEstimateBasis(tb_FileLocation);
             EstimateBasis eUnitRateEstimateBasis = UnitRateEstimateBasis;
@@ -1959,7 +1959,7 @@ namespace DetailedEstimatingApp
             strEstimateBasisText = string.Format("Unit Rate Estimate Basis:  Contractor Level");
             if (UserIndexingApplied)
             {
-                strCurrentEstimateBasis = "Note: System Unit Rates will reflect User Indexing. Remove Indexing to obtain base System Unit Rates.";
+                strIndexingNote = "Note: System Unit Rates will reflect User Indexing. Remove Indexing to obtain base System Unit Rates.";
             }
 
             // Update row 4 of the input file to contractor level before writing new line items...
@@ -1981,11 +1981,11 @@ namespace DetailedEstimatingApp
                         // is applied, an empty string overwrites the note.
                         if (eAccountType == UnitRateData.Account.Piping)
                         {
-                            xlsInputWorkbook.SetCellValue(3, 13, strCurrentEstimateBasis);
+                            xlsInputWorkbook.SetCellValue(3, 13, strIndexingNote);
                         }
                         else
                         {
-                            xlsInputWorkbook.SetCellValue(5, 12, strCurrentEstimateBasis);
+                            xlsInputWorkbook.SetCellValue(5, 12, strIndexingNote);
                         }
 
                         if (blnRequireEstimateBasisUpdate)
@@ -2024,7 +2024,7 @@ namespace DetailedEstimatingApp
         private bool CheckExcelFormat(TextBox tb_FileLocation)
         {
             int nRowStart;
-            UnitRateData.Account myType;
+            UnitRateData.Account eAccountType;
 
             bool blnIsValidFile = false;
             string strInvalidFileMessage = "This Excel file does not appear to be a valid Unit Rate File. Please select a different Unit Rate File.";
@@ -2064,11 +2064,11 @@ namespace DetailedEstimatingApp
                 {
                     nRowStart = DATA_ROW_START - 1;
                     xlsInputWorkbook.ActiveSheet = i;
-                    if (Enum.TryParse(xlsInputWorkbook.SheetName, true, out myType))
+                    if (Enum.TryParse(xlsInputWorkbook.SheetName, true, out eAccountType))
                     {
                         // Current-revision piping sheets have their column headers one row lower
                         // than the other sheets.
-                        if (myType == UnitRateData.Account.Piping && nUserSpecifiedURIFRevID == m_URIFTRevID)
+                        if (eAccountType == UnitRateData.Account.Piping && nUserSpecifiedURIFRevID == m_URIFTRevID)
                         {
                             nRowStart = DATA_ROW_START - 1 + 1;
                         }
@@ -2154,19 +2154,19 @@ namespace DetailedEstimatingApp
                 // if we have a localized patch, ready for import...
                 if (!Path.IsPathRooted(tb_FileLocation.Text))
                 {
-                    string strComputerName = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-                    if (!strComputerName.EndsWith("\\"))
+                    string strFullPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+                    if (!strFullPath.EndsWith("\\"))
                     {
-                        strComputerName = strComputerName + "\\";
+                        strFullPath = strFullPath + "\\";
                     }
-                    strComputerName = strComputerName + tb_FileLocation.Text;
+                    strFullPath = strFullPath + tb_FileLocation.Text;
 
                     // append the file extension, if we didn't specify one...
-                    if (Path.GetExtension(strComputerName).Length == 0)
+                    if (Path.GetExtension(strFullPath).Length == 0)
                     {
-                        strComputerName = strComputerName + ".xlsx";
+                        strFullPath = strFullPath + ".xlsx";
                     }
-                    tb_FileLocation.Text = strComputerName;
+                    tb_FileLocation.Text = strFullPath;
                 }
                 else // we have a path to the file...
                 {
