@@ -22,7 +22,7 @@ namespace DetailedEstimatingApp
         #region Private Member Variables
 
         /// <summary>
-        /// Rows are indexed by account enum value minus 2, for seven accounts. Column 0 counts
+        /// Rows are indexed by account enum value minus Piping's, for seven accounts. Column 0 counts
         /// changed or added items and column 1 counts deleted or updated items.
         /// </summary>
         private int[,] m_arUpdateStats = new int[7, 2];
@@ -690,7 +690,7 @@ namespace DetailedEstimatingApp
                 m_pbManager.SetValue((nRowIndex / nRowCount) * 100);
 
                 // don't load when just loading lump sum items and this isn't one of them...
-                if (blnLumpSumOnly && (int)dr[2] > 0)
+                if (blnLumpSumOnly && (int)dr["Contractor Number"] > 0)
                 {
                     continue;
                 }
@@ -723,7 +723,7 @@ namespace DetailedEstimatingApp
                 if (nAccountType == (int)UnitRateData.Account.Piping)
                 {
                     // For piping, a cost by weight also counts as an entry.
-                    if (string.IsNullOrWhiteSpace((string)dr["New Unit Weight Cost"])) { blnIsEmptyEntry = blnIsEmptyEntry && true; } else { blnIsEmptyEntry = false; }
+                    if (!string.IsNullOrWhiteSpace((string)dr["New Unit Weight Cost"])) { blnIsEmptyEntry = false; }
                 }
 
                 blnErrorDetected = false;
@@ -777,11 +777,11 @@ namespace DetailedEstimatingApp
                 {
                     OverrideFileData.AddRow(items);
                     UnitRateBinaryFileIsUpdated = true;
-                    // The first index is the account enum value minus 2, so the seven rows of
-                    // m_arUpdateStats assume account values run from 2 to 8. Column 0 counts
+                    // The first index is the account enum value minus Piping's (2), so the seven
+                    // rows of m_arUpdateStats assume account values run from 2 to 8. Column 0 counts
                     // CHANGE rows and column 1 counts DELETE rows, as chosen by nOverrideStatType
                     // above.
-                    m_arUpdateStats[nAccountType - 2, nOverrideStatType]++;
+                    m_arUpdateStats[nAccountType - (int)UnitRateData.Account.Piping, nOverrideStatType]++;
                 }
             }
 
@@ -1005,7 +1005,6 @@ namespace DetailedEstimatingApp
 
                             string strAccountType = itemsToUpdate[3].ToString();
                             itemsToUpdate[3] = Enum.Parse(typeof(UnitRateData.Account), strAccountType, true);
-                            int nAccountType = (int)itemsToUpdate[3];
 
                             // Only item positions 13 and 15, plus 18–20 for piping, are taken from
                             // the raw report row. Every other value, including the user's action
@@ -1035,7 +1034,6 @@ namespace DetailedEstimatingApp
                                 object[] itemsToUpdate = drInputfile.ItemArray;
                                 string strAccountType = itemsToUpdate[3].ToString();
                                 itemsToUpdate[3] = Enum.Parse(typeof(UnitRateData.Account), strAccountType, true);
-                                int nAccountType = (int)itemsToUpdate[3];
                                 itemsToUpdate[18] = rowItems[18];
                                 itemsToUpdate[19] = rowItems[19];
                                 itemsToUpdate[20] = rowItems[20];
@@ -1055,8 +1053,6 @@ namespace DetailedEstimatingApp
 
                     string strAccountType = rowItems[3].ToString();
                     rowItems[3] = Enum.Parse(typeof(UnitRateData.Account), strAccountType, true);
-
-                    int nAccountType = (int)rowItems[3];
 
                     LineItemsAdded.AddRow(rowItems);
                     blnLineItemsAdded = true;
@@ -1135,8 +1131,6 @@ namespace DetailedEstimatingApp
                 {
                     continue;
                 }
-
-                object[] items = dr.ItemArray;
 
                 strB.Clear();
                 // The key is the plain concatenation of contractor number, COA, subcode,
@@ -1236,25 +1230,25 @@ namespace DetailedEstimatingApp
                                                 System.Convert     .ToString(xlsInputWorkbook.GetCellValue(j, 2)), //Contractor Name 
                                                 System.Convert.ToInt32 (xlsInputWorkbook.GetCellValue(j, 3)),      //Contractor Number
                                                 eType,                                                         //Account Type
-                                                System.Convert.ToInt32 (xlsInputWorkbook.GetCellValue(j, 4)),      //Account Value
-                                                System.Convert     .ToString(xlsInputWorkbook.GetCellValue(j, 5)), //COA
-                                                System.Convert     .ToString(xlsInputWorkbook.GetCellValue(j, 6)), //COA Subcode
-                                                System.Convert     .ToString(xlsInputWorkbook.GetCellValue(j, 7)), //COA Description
-                                                System.Convert     .ToString(xlsInputWorkbook.GetCellValue(j, 8)), //System Item Description
-                                                System.Convert     .ToString(xlsInputWorkbook.GetCellValue(j, 9)), //User Item Description
-                                                System.Convert     .ToString(xlsInputWorkbook.GetCellValue(j, 10)),      //System Material Symbol
-                                                 0.0,                                                          //System Unit Material Cost
+                                                System.Convert.ToInt32 (xlsInputWorkbook.GetCellValue(j, 4)),      //COA
+                                                System.Convert     .ToString(xlsInputWorkbook.GetCellValue(j, 5)), //COA Subcode
+                                                System.Convert     .ToString(xlsInputWorkbook.GetCellValue(j, 6)), //COA Description
+                                                System.Convert     .ToString(xlsInputWorkbook.GetCellValue(j, 7)), //System Item Description
+                                                System.Convert     .ToString(xlsInputWorkbook.GetCellValue(j, 8)), //User Item Description
+                                                System.Convert     .ToString(xlsInputWorkbook.GetCellValue(j, 9)), //System Material Symbol
+                                                System.Convert     .ToString(xlsInputWorkbook.GetCellValue(j, 10)),      //User Material Symbol
+                                                 0.0,                                                          //Quantity
                                                 System.Convert     .ToString(xlsInputWorkbook.GetCellValue(j, 11)),      //UOM
-                                                System.Convert  .ToDouble(xlsInputWorkbook.GetCellValue(j, 12)),         //Unit Material Cost
+                                                System.Convert  .ToDouble(xlsInputWorkbook.GetCellValue(j, 12)),         //System Unit Material Cost
                                                 strUserMaterialCostbyUOMBasis,                                  //User Material Cost By UOM
                                                 System.Convert.ToDouble  (xlsInputWorkbook.GetCellValue(j, 14)),         //System Unit Man Hours
                                                 strUserManhoursUOM,                                             //User Unit Man Hours
-                                                "NO",                                                           //User Weight Tag
+                                                "NO",                                                           //Adjusted
                                                 System.Convert.ToDouble  (xlsInputWorkbook.GetCellValue(j, 19)),         //Pipe Diameter
                                                 System.Convert.ToDouble  (xlsInputWorkbook.GetCellValue(j, 16)),         //Unit Weight
                                                 System.Convert.ToDouble  (xlsInputWorkbook.GetCellValue(j, 17)),         //System Unit Weight Cost
                                                 strUserMaterialCostbyWeightBasis,                               //User Material Cost By Weight Basis
-                                                "NO",                                                           //Weight Value Update Tag.
+                                                "NO",                                                           //Updated
                                                 j);
                             continue;
                         }
@@ -1302,25 +1296,25 @@ namespace DetailedEstimatingApp
                                                 System.Convert     .ToString(xlsInputWorkbook.GetCellValue(j, 2)), //Contractor Name 
                                                 System.Convert.ToInt32 (xlsInputWorkbook.GetCellValue(j, 3)),      //Contractor Number
                                                 eType,                                                         //Account Type
-                                                System.Convert.ToInt32 (xlsInputWorkbook.GetCellValue(j, 4)),      //Account Value
-                                                System.Convert     .ToString(xlsInputWorkbook.GetCellValue(j, 5)), //COA
-                                                System.Convert     .ToString(xlsInputWorkbook.GetCellValue(j, 6)), //COA Subcode
-                                                System.Convert     .ToString(xlsInputWorkbook.GetCellValue(j, 7)), //COA Description
-                                                System.Convert     .ToString(xlsInputWorkbook.GetCellValue(j, 8)), //System Item Description
-                                                System.Convert     .ToString(xlsInputWorkbook.GetCellValue(j, 9)), //User Item Description
-                                                System.Convert     .ToString(xlsInputWorkbook.GetCellValue(j, 10)),      //System Material Symbol
-                                                 0.0,                                                          //System Unit Material Cost
+                                                System.Convert.ToInt32 (xlsInputWorkbook.GetCellValue(j, 4)),      //COA
+                                                System.Convert     .ToString(xlsInputWorkbook.GetCellValue(j, 5)), //COA Subcode
+                                                System.Convert     .ToString(xlsInputWorkbook.GetCellValue(j, 6)), //COA Description
+                                                System.Convert     .ToString(xlsInputWorkbook.GetCellValue(j, 7)), //System Item Description
+                                                System.Convert     .ToString(xlsInputWorkbook.GetCellValue(j, 8)), //User Item Description
+                                                System.Convert     .ToString(xlsInputWorkbook.GetCellValue(j, 9)), //System Material Symbol
+                                                System.Convert     .ToString(xlsInputWorkbook.GetCellValue(j, 10)),      //User Material Symbol
+                                                 0.0,                                                          //Quantity
                                                 System.Convert     .ToString(xlsInputWorkbook.GetCellValue(j, 11)),      //UOM
-                                                System.Convert  .ToDouble(xlsInputWorkbook.GetCellValue(j, 12)),         //Unit Material Cost
+                                                System.Convert  .ToDouble(xlsInputWorkbook.GetCellValue(j, 12)),         //System Unit Material Cost
                                                 strUserMaterialCostbyUOMBasis,                                  //User Material Cost By UOM
                                                 System.Convert.ToDouble  (xlsInputWorkbook.GetCellValue(j, 14)),         //System Unit Man Hours
                                                 strUserManhoursUOM,                                             //User Unit Man Hours
-                                                "NO",                                                           //User Weight Tag
+                                                "NO",                                                           //Adjusted
                                                  0.0,         //Pipe Diameter
                                                  0.0,         //Unit Weight
                                                  0.0,         //System Unit Weight Cost
                                                 string.Empty,                                                   //User Material Cost By Weight Basis
-                                                 "NO",                                                          //Weight Value Update Tag.
+                                                 "NO",                                                          //Updated
                                                 j);
                             continue;
                         }
@@ -1631,7 +1625,7 @@ namespace DetailedEstimatingApp
                                 // Rows added on a sheet are counted in column 0 of the update
                                 // stats. Rows updated by UpdateLineItemsInUserInputFile are
                                 // counted in column 1.
-                                m_arUpdateStats[nAccountType - 2, 0]++;
+                                m_arUpdateStats[nAccountType - (int)UnitRateData.Account.Piping, 0]++;
                             }
                             // if we added any line items in this worksheet, update various formatting
                             if (blnLineItemsAdded)
@@ -1724,7 +1718,7 @@ namespace DetailedEstimatingApp
                                 blnLineItemsAdded = true;
                                 nCurrentRow += 1;
 
-                                m_arUpdateStats[nAccountType - 2, 0]++;
+                                m_arUpdateStats[nAccountType - (int)UnitRateData.Account.Piping, 0]++;
                             }
                             if (blnLineItemsAdded)
                             {
@@ -1853,7 +1847,7 @@ namespace DetailedEstimatingApp
 
                         xlsInputWorkbook.SetCellValue(nRowStart, 19, dr["Pipe Diameter"]);
 
-                        m_arUpdateStats[nAccountType - 2, 1]++;
+                        m_arUpdateStats[nAccountType - (int)UnitRateData.Account.Piping, 1]++;
                         blnLineItemsUpdated = true;
                     }
                 }
@@ -1875,7 +1869,7 @@ namespace DetailedEstimatingApp
                         xlsInputWorkbook.SetCellValue(nRowStart, 12, dr["System Unit Material Cost"]);
                         xlsInputWorkbook.SetCellValue(nRowStart, 14, dr["System Unit Man Hours"]);
 
-                        m_arUpdateStats[nAccountType - 2, 1]++;
+                        m_arUpdateStats[nAccountType - (int)UnitRateData.Account.Piping, 1]++;
                         blnLineItemsUpdated = true;
                     }
                 }
@@ -1956,7 +1950,7 @@ namespace DetailedEstimatingApp
             // The basis is only ever raised from Project to Contractor, never lowered. Contractor
             // rows added to a Project file would otherwise be mislabelled.
             blnRequireEstimateBasisUpdate = (eUserInputFileEstimateBasis == UnitRateUtility.EstimateBasis.Project && eUnitRateEstimateBasis == EstimateBasis.Contractor);
-            strEstimateBasisText = string.Format("Unit Rate Estimate Basis:  Contractor Level");
+            strEstimateBasisText = "Unit Rate Estimate Basis:  Contractor Level";
             if (UserIndexingApplied)
             {
                 strIndexingNote = "Note: System Unit Rates will reflect User Indexing. Remove Indexing to obtain base System Unit Rates.";
@@ -2070,7 +2064,7 @@ namespace DetailedEstimatingApp
                         // than the other sheets.
                         if (eAccountType == UnitRateData.Account.Piping && nUserSpecifiedURIFRevID == m_URIFTRevID)
                         {
-                            nRowStart = DATA_ROW_START - 1 + 1;
+                            nRowStart = DATA_ROW_START;
                         }
 
                         // If we are on a valid input file worksheet, check that the header info
