@@ -54,7 +54,7 @@ namespace DetailedEstimatingApp
                         nRowNumber = (int)r["Row Number"];
                         string strContractor = CreateNullTerminatedString(strAccountType, nRowNumber, (string)r["Contractor Name"], 25);
                         string strSubcode = CreateNullTerminatedString(strAccountType, nRowNumber, (string)r["COA Subcode"], 4);
-                        string strLine = CreateNullTerminatedString(strAccountType, nRowNumber, (string)r["COA Description"], 25);
+                        string strCOADescription = CreateNullTerminatedString(strAccountType, nRowNumber, (string)r["COA Description"], 25);
                         string strSystTruncatedItemDescription = CreateNullTerminatedString(strAccountType, nRowNumber, (string)r["System Item Description"], 29);
                         strNewItemDescription = (string)r["New Item Description"];
                         // The limit of 27 here is below the 28 characters
@@ -170,7 +170,7 @@ namespace DetailedEstimatingApp
                         listRows.AddRange(BitConverter.GetBytes(nAccountType));
                         listRows.AddRange(BitConverter.GetBytes(nCOA));
                         listRows.AddRange(encoding.GetBytes(strSubcode));
-                        listRows.AddRange(encoding.GetBytes(strLine));
+                        listRows.AddRange(encoding.GetBytes(strCOADescription));
                         listRows.AddRange(encoding.GetBytes(strSystTruncatedItemDescription));
                         listRows.AddRange(encoding.GetBytes(strSystSymMat));
                         listRows.AddRange(encoding.GetBytes(strUOM));

@@ -94,14 +94,14 @@ namespace DetailedEstimatingApp
         }
 
         public bool AddRow(string Action, string ContractorName, int ContractorNumber, Account AccountType, int COA,
-           string COASubtype, string COADescription, string SystemItemDescription, string NewItemDescription,
+           string COASubcode, string COADescription, string SystemItemDescription, string NewItemDescription,
            string SystemMaterialSymbol, string NewMaterialSymbol, double Quantity, string UOM, double SystemUnitMaterialCost,
            string NewUnitMaterialCost, double SystemUnitManHours, string NewUnitManHours, string Adjusted, double PipeDiameter,
            double UnitWeight, double SystemUnitWeightCost, string NewUnitWeightCost, string Updated, int RowNumber = -1)
         {
             // Null strings become empty so that the binary writer's Length checks never see null.
             object[] row = new object[]
-                { Action ?? string.Empty, ContractorName ?? string.Empty, ContractorNumber, AccountType, COA, COASubtype ?? string.Empty,
+                { Action ?? string.Empty, ContractorName ?? string.Empty, ContractorNumber, AccountType, COA, COASubcode ?? string.Empty,
                 COADescription ?? string.Empty, SystemItemDescription ?? string.Empty, NewItemDescription ?? string.Empty,
                 SystemMaterialSymbol ?? string.Empty, NewMaterialSymbol ?? string.Empty, Quantity, UOM ?? string.Empty,
                 SystemUnitMaterialCost, NewUnitMaterialCost ?? string.Empty, SystemUnitManHours, NewUnitManHours ?? string.Empty,

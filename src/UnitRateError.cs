@@ -81,19 +81,17 @@ namespace DetailedEstimatingApp
         {
             int nSum;
             int nAccountCount = (int)UnitRateData.Account.Paint - (int)UnitRateData.Account.Piping + 1;
-            string[] arr = new string[nAccountCount];
+            string[] strErrors = new string[nAccountCount];
             for (int i = 0; i < nAccountCount; i++)
             {
                 string strAccount = Enum.GetName(typeof(UnitRateData.Account), (i + (int)UnitRateData.Account.Piping));
 
-                DataTable dtError = m_dtError;
-                DataTable dtWarning = m_dtWarning;
                 nSum = 0;
-                nSum += dtError.AsEnumerable().Where(r => r.Field<string>("Account Type").Equals(strAccount, StringComparison.InvariantCultureIgnoreCase)).Count();
-                nSum += dtWarning.AsEnumerable().Where(r => r.Field<string>("Account Type").Equals(strAccount, StringComparison.InvariantCultureIgnoreCase)).Count();
-                arr[i] = nSum.ToString();
+                nSum += m_dtError.AsEnumerable().Where(r => r.Field<string>("Account Type").Equals(strAccount, StringComparison.InvariantCultureIgnoreCase)).Count();
+                nSum += m_dtWarning.AsEnumerable().Where(r => r.Field<string>("Account Type").Equals(strAccount, StringComparison.InvariantCultureIgnoreCase)).Count();
+                strErrors[i] = nSum.ToString();
             }
-            return arr;
+            return strErrors;
         }
     }
 }
