@@ -123,7 +123,7 @@ namespace DetailedEstimatingApp
                 }
 
                 // Get the status bar text block.
-                TextBlock txtBlkStatusBar = ((TextBlock)(((StatusBarItem)(statusBar.Items[0])).Content));
+                TextBlock txtBlkStatusBar = (TextBlock)((StatusBarItem)statusBar.Items[0]).Content;
 
                 // Set the default text for the status bar
                 txtBlkStatusBar.Text = string.Empty;

@@ -42,7 +42,7 @@ namespace DetailedEstimatingApp
             string[] strErrors = new string[7];
 
             // Get the status bar text block.
-            TextBlock txtBlkStatusBar = ((TextBlock)(((StatusBarItem)(statusBar.Items[0])).Content));
+            TextBlock txtBlkStatusBar = (TextBlock)((StatusBarItem)statusBar.Items[0]).Content;
 
             //// Query the data grid for any row that has data
             // so we can display the "no updates were found case".
